@@ -1,0 +1,6 @@
+namespace GuiInstaller
+{
+    public partial class App
+    {
+    }
+}
