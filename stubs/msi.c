@@ -157,18 +157,22 @@ unsigned int MsiInstallProduct(const char *package_path, const char *command_lin
         names[count++] = name;
     }
 
-    /* Reset to one tick per feature, forward; then ActionInfo: one tick per ACTIONDATA message. */
-    if (send_progress(0, count, 0) == IDCANCEL || send_progress(1, 1, 1) == IDCANCEL)
+    /* Two phases, script generation and execution, each: Reset to one tick per feature, forward;
+     * then ActionInfo: one tick per ACTIONDATA message. */
+    for (int phase = 0; phase < 2; phase++)
     {
-        return ERROR_INSTALL_USEREXIT;
-    }
-
-    for (int i = 0; i < count; i++)
-    {
-        struct record record = { 0, { 0 }, names[i] };
-        if (send_message(INSTALLMESSAGE_ACTIONDATA, &record) == IDCANCEL)
+        if (send_progress(0, count, 0) == IDCANCEL || send_progress(1, 1, 1) == IDCANCEL)
         {
             return ERROR_INSTALL_USEREXIT;
+        }
+
+        for (int i = 0; i < count; i++)
+        {
+            struct record record = { 0, { 0 }, names[i] };
+            if (send_message(INSTALLMESSAGE_ACTIONDATA, &record) == IDCANCEL)
+            {
+                return ERROR_INSTALL_USEREXIT;
+            }
         }
     }
 

@@ -234,10 +234,12 @@ namespace GuiInstaller
             {
                 case ProgressType.Reset:
                     // Field 2 is the total tick count. Field 3 is 0 for forward progress and
-                    // nonzero for backward progress.
+                    // nonzero for backward progress. Each phase starts again at 0, or full when
+                    // backward.
                     isProgressEnabled = true;
                     currentProgressStatus.ProgressBarMaximum = int2;
                     currentProgressStatus.IsForwardProgress = int3 == 0;
+                    currentProgressStatus.ProgressBarValue = currentProgressStatus.IsForwardProgress ? 0 : int2;
                     OnProgress(currentProgressStatus);
                     break;
                 case ProgressType.ActionInfo when isProgressEnabled:

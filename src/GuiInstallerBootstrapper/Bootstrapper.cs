@@ -21,13 +21,18 @@ namespace GuiInstallerBootstrapper
 			using (FileStream file = new FileStream(tempFile, FileMode.Create, FileAccess.Write))
 				resource.CopyTo(file);
 
-			using (Process p = Process.Start(tempFile))
-				p.WaitForExit();
+			try
+			{
+				using (Process p = Process.Start(tempFile))
+					p.WaitForExit();
+			}
+			finally
+			{
+				Directory.Delete(tempDir, true);
 
-			Directory.Delete(tempDir, true);
-
-			// Remove MSI installer farther below
-			File.Delete(Path.Combine(Path.GetTempPath(), "VelraTec.msi"));
+				// Remove MSI installer farther below
+				File.Delete(Path.Combine(Path.GetTempPath(), "VelraTec.msi"));
+			}
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace GuiInstaller.Tests
         }
 
         [Fact]
-        public void Install_ProgressEndsAtAnnouncedMaximum()
+        public void Install_ProgressRestartsEachPhaseAndEndsAtAnnouncedMaximum()
         {
             var wrapper = NewWrapper(PackagePath());
             wrapper.AddFeature(MsiApiWrapper.Feature.Updater);
@@ -56,6 +56,8 @@ namespace GuiInstaller.Tests
 
             Assert.Equal(0u, wrapper.Install());
             Assert.Equal((2, 0, true), progress[0]);
+            // The second phase's Reset starts the bar again from zero.
+            Assert.Equal((2, 0, true), progress[3]);
             Assert.Equal((2, 2, true), progress[^1]);
         }
 
