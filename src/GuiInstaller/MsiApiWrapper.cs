@@ -47,13 +47,13 @@ namespace GuiInstaller
             msiPath = path;
             installUiHandlerRecord = InstallUiHandlerRecord;
 
-            var phWnd = IntPtr.Zero;
-            var previousLevel = IntPtr.Zero;
+            var context = IntPtr.Zero;
+            var windowHandle = IntPtr.Zero;
             // These UI settings apply to the whole process. No installer dialogs are shown except
             // source resolution (2 | 0x100 = 0x102), and the handler set next replaces any earlier
             // one.
-            NativeMethods.MsiSetInternalUI(NativeMethods.INSTALLUILEVEL.INSTALLUILEVEL_NONE | NativeMethods.INSTALLUILEVEL.INSTALLUILEVEL_SOURCERESONLY, ref previousLevel);
-            NativeMethods.MsiSetExternalUIRecord(installUiHandlerRecord, DefaultMessageFilter, phWnd, out _);
+            NativeMethods.MsiSetInternalUI(NativeMethods.INSTALLUILEVEL.INSTALLUILEVEL_NONE | NativeMethods.INSTALLUILEVEL.INSTALLUILEVEL_SOURCERESONLY, ref windowHandle);
+            NativeMethods.MsiSetExternalUIRecord(installUiHandlerRecord, DefaultMessageFilter, context, out _);
         }
 
         public event EventHandler? Progress;
@@ -86,21 +86,21 @@ namespace GuiInstaller
             isInstallCancelled = false;
             // With Updater and PasswordImporter the string starts
             // "ADDLOCAL=Updater,PasswordImporter". With no features it stays "ADDLOCAL=".
-            var commandLinePassword = "ADDLOCAL=";
+            var commandLine = "ADDLOCAL=";
             foreach (var item in features)
             {
-                commandLinePassword += item.ToString() + ",";
+                commandLine += item.ToString() + ",";
             }
 
-            commandLinePassword = commandLinePassword.TrimEnd(",".ToCharArray());
+            commandLine = commandLine.TrimEnd(",".ToCharArray());
             foreach (var kvp in parameters)
             {
                 // Each value is quoted and inner quotes are doubled, so a"b becomes "a""b". A null
                 // value becomes "".
-                commandLinePassword += " " + kvp.Key + "=\"" + kvp.Value?.Replace("\"", "\"\"") + "\"";
+                commandLine += " " + kvp.Key + "=\"" + kvp.Value?.Replace("\"", "\"\"") + "\"";
             }
 
-            return NativeMethods.MsiInstallProduct(msiPath, commandLinePassword);
+            return NativeMethods.MsiInstallProduct(msiPath, commandLine);
         }
 
         public void CancelInstall()
@@ -228,8 +228,8 @@ namespace GuiInstaller
             // Field 1 holds the subtype as 0 to 3, in ProgressType order, so that enum must not be
             // reordered. A missing field reads as MSI_NULL_INTEGER (int.MinValue).
             var subType = (ProgressType)NativeMethods.MsiRecordGetInteger(hRecord, 1u);
-            var int2 = NativeMethods.MsiRecordGetInteger(hRecord, 2u);
-            var int3 = NativeMethods.MsiRecordGetInteger(hRecord, 3u);
+            var field2 = NativeMethods.MsiRecordGetInteger(hRecord, 2u);
+            var field3 = NativeMethods.MsiRecordGetInteger(hRecord, 3u);
             switch (subType)
             {
                 case ProgressType.Reset:
@@ -237,25 +237,25 @@ namespace GuiInstaller
                     // nonzero for backward progress. Each phase starts again at 0, or full when
                     // backward.
                     isProgressEnabled = true;
-                    currentProgressStatus.ProgressBarMaximum = int2;
-                    currentProgressStatus.IsForwardProgress = int3 == 0;
-                    currentProgressStatus.ProgressBarValue = currentProgressStatus.IsForwardProgress ? 0 : int2;
+                    currentProgressStatus.ProgressBarMaximum = field2;
+                    currentProgressStatus.IsForwardProgress = field3 == 0;
+                    currentProgressStatus.ProgressBarValue = currentProgressStatus.IsForwardProgress ? 0 : field2;
                     OnProgress(currentProgressStatus);
                     break;
                 case ProgressType.ActionInfo when isProgressEnabled:
                     // Field 3 equal to 1 means each ACTIONDATA message advances the bar by field 2
                     // ticks.
-                    actionDataTicks = int3 == 1 ? int2 : 0;
+                    actionDataTicks = field3 == 1 ? field2 : 0;
                     break;
                 case ProgressType.ProgressReport when isProgressEnabled:
                     // Backward progress counts down, so a value of 500 followed by a report of 100
                     // gives 400.
-                    currentProgressStatus.ProgressBarValue += currentProgressStatus.IsForwardProgress ? int2 : -int2;
+                    currentProgressStatus.ProgressBarValue += currentProgressStatus.IsForwardProgress ? field2 : -field2;
                     OnProgress(currentProgressStatus);
                     break;
                 case ProgressType.ProgressAddition when isProgressEnabled:
                     // Extends the total, so a maximum of 1000 plus an addition of 200 gives 1200.
-                    currentProgressStatus.ProgressBarMaximum += int2;
+                    currentProgressStatus.ProgressBarMaximum += field2;
                     OnProgress(currentProgressStatus);
                     break;
             }
