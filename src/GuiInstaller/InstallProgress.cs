@@ -20,7 +20,6 @@ namespace GuiInstaller
         // static constructor used to initialize constants that depend on one another
         static InstallProgress()
         {
-            _ = new FeatureSelection();
             propertyToFeature = new Dictionary<string, MsiApiWrapper.Feature>
             {
                 { nameof(FeatureSelection.IsExplorerMarked), MsiApiWrapper.Feature.ExplorerExtension },

@@ -126,24 +126,24 @@ namespace GuiInstaller
         /// nothing.
         /// </summary>
         private static NativeMethods.INSTALLLOGMODE DefaultMessageFilter
-            => (NativeMethods.INSTALLLOGMODE)(NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_FATALEXIT
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_ERROR
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_WARNING
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_USER
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_INFO
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_RESOLVESOURCE
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_OUTOFDISKSPACE
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_ACTIONSTART
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_ACTIONDATA
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_COMMONDATA
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_PROPERTYDUMP
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_VERBOSE
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_EXTRADEBUG
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_LOGONLYONERROR
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_PROGRESS
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_INITIALIZE
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_TERMINATE
-                                              | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_SHOWDIALOG);
+            => NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_FATALEXIT
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_ERROR
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_WARNING
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_USER
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_INFO
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_RESOLVESOURCE
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_OUTOFDISKSPACE
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_ACTIONSTART
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_ACTIONDATA
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_COMMONDATA
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_PROPERTYDUMP
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_VERBOSE
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_EXTRADEBUG
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_LOGONLYONERROR
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_PROGRESS
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_INITIALIZE
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_TERMINATE
+               | NativeMethods.INSTALLLOGMODE.INSTALLLOGMODE_SHOWDIALOG;
 
         private int InstallUiHandlerRecord(IntPtr pvContext, uint iMessageType, IntPtr hRecord)
         {
