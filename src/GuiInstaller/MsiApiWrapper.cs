@@ -286,14 +286,13 @@ namespace GuiInstaller
         }
 
         /// <summary>
-        /// Each value equals its INSTALLMESSAGE code (0x01000000 = 16777216, 0x02000000 =
-        /// 33554432), so a masked message type casts directly.
+        /// Each value equals its INSTALLMESSAGE code, so a masked message type casts directly.
         /// </summary>
         public enum MessageType
         {
-            FatalExit = 0,
-            Error = 16777216,
-            Warning = 33554432,
+            FatalExit = (int)NativeMethods.INSTALLMESSAGE.INSTALLMESSAGE_FATALEXIT,
+            Error = (int)NativeMethods.INSTALLMESSAGE.INSTALLMESSAGE_ERROR,
+            Warning = (int)NativeMethods.INSTALLMESSAGE.INSTALLMESSAGE_WARNING,
         }
 
         /// <summary>
