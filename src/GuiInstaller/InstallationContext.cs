@@ -30,10 +30,10 @@ namespace GuiInstaller
             {
                 switch (returnCode)
                 {
-                    case 0:
+                    case (uint)NativeMethods.ERRORCODE.ERROR_SUCCESS:
                         MessageBox.Show("PrineLin was installed successfully.", @"PrineLin Installer", MessageBoxButton.OK, MessageBoxImage.Information);
                         break;
-                    case 1602:
+                    case (uint)NativeMethods.ERRORCODE.ERROR_INSTALL_USEREXIT:
                         MessageBox.Show("The installation was cancelled.", @"PrineLin Installer", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         break;
                     default:
